@@ -13,6 +13,8 @@ internal sealed class AppSettings
 
     public int Port { get; set; } = 9123;
 
+    public List<string> AllowedOrigins { get; set; } = ["null"]; // "null": pages opened from disk
+
     public static AppSettings Load()
     {
         return File.Exists(SettingsPath)

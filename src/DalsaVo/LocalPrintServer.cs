@@ -25,7 +25,7 @@ internal sealed class LocalPrintServer(AppSettings settings, PrinterService prin
                 }
                 catch (Exception)
                 {
-                    // a client gone, or the listener closed: the loop's condition tells which
+                    // a client gone, or the listener closed
                 }
             }
         });
@@ -38,11 +38,16 @@ internal sealed class LocalPrintServer(AppSettings settings, PrinterService prin
 
     private void Answer(HttpListenerContext context)
     {
-        var (status, message) = Handle(context.Request);
+        var origin = context.Request.Headers["Origin"];
+        var allowed = origin is null || settings.AllowedOrigins.Contains(origin);
+        var (status, message) = allowed ? Handle(context.Request) : (403, "Origen no permitido");
         var response = context.Response;
         response.StatusCode = status;
         response.ContentType = "text/plain; charset=utf-8";
-        response.AddHeader("Access-Control-Allow-Origin", "*");
+        if (allowed)
+        {
+            response.AddHeader("Access-Control-Allow-Origin", "*");
+        }
         var body = Encoding.UTF8.GetBytes(message);
         response.OutputStream.Write(body, 0, body.Length);
         response.Close();

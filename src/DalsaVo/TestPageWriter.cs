@@ -8,7 +8,6 @@ internal static class TestPageWriter
         File.WriteAllText(path, $$"""
             <!DOCTYPE html>
             <meta charset="utf-8"><title>DalsaVo - prueba</title>
-            <h1>Prueba de impresion</h1>
             <textarea id="ticket" rows="10" cols="70">TIENDA DE PRUEBA
             1 x Cafe                 1.50
             Esta linea es larga a proposito para ver como se corta en la impresora.

@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,7 +33,7 @@ public class DalsaVoTests
     public async Task ServerPrintsATicketOnTheSelectedPrinter()
     {
         var printerService = new PrinterService();
-        var settings = new AppSettings { Port = FreePort(), SelectedPrinter = printerService.GetDefaultPrinter() };
+        var settings = new AppSettings { Port = 9124, SelectedPrinter = printerService.GetDefaultPrinter() };
         using var server = new LocalPrintServer(settings, printerService);
         server.Start();
         using var client = new HttpClient();
@@ -49,7 +48,7 @@ public class DalsaVoTests
     [Fact]
     public async Task ServerRefusesWhatItCannotPrint()
     {
-        var settings = new AppSettings { Port = FreePort(), SelectedPrinter = "NoExiste" };
+        var settings = new AppSettings { Port = 9125, SelectedPrinter = "NoExiste" };
         using var server = new LocalPrintServer(settings, new PrinterService());
         server.Start();
         using var client = new HttpClient();
@@ -60,6 +59,8 @@ public class DalsaVoTests
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(print)).StatusCode);
         settings.SelectedPrinter = null;
         Assert.Equal(HttpStatusCode.Conflict, (await client.PostAsync(print, new StringContent("hola"))).StatusCode);
+        client.DefaultRequestHeaders.Add("Origin", "https://example.com");
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.PostAsync(print, new StringContent("hola"))).StatusCode);
     }
 
     [Fact]
@@ -78,14 +79,5 @@ public class DalsaVoTests
 
         Assert.Equal(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), Path.GetDirectoryName(path));
         Assert.Contains($"'http://localhost:{AppSettings.Load().Port}/print', {{ method: 'POST'", File.ReadAllText(path));
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }
